@@ -738,10 +738,12 @@ namespace ZenraTec
                         command.Parameters.AddWithValue("@privateKey", serverprivateKey);
                         command.ExecuteNonQuery();
                         CloseConnection();
+                        IsSuccess = true;
                     }
                     else
                     {
                         Console.WriteLine("OpenConnection failed");
+                        IsSuccess = false;
                     }
                 }
                 catch (Exception exception)
@@ -749,7 +751,6 @@ namespace ZenraTec
                     Console.WriteLine("Exception Occured:" + exception.Message);
                     IsSuccess = false;
                 }
-                IsSuccess = true;
             }
             else
             {

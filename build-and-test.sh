@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Builds every part into bin/ and runs all the tests. Starts the local MariaDB (stubs/mysql-server.sh)
+# and an Xvfb on $DISPLAY (default :99) when they are not running.
+set -eu
+cd "$(dirname "$0")"
+bash stubs/mysql-server.sh
+export DISPLAY="${DISPLAY:-:99}"
+if [ ! -e "/tmp/.X11-unix/X${DISPLAY#:}" ]; then
+    Xvfb "$DISPLAY" -screen 0 1024x768x24 >/dev/null 2>&1 &
+    for i in $(seq 50); do [ -e "/tmp/.X11-unix/X${DISPLAY#:}" ] && break; sleep 0.2; done
+fi
+export MONO_IOMAP=all
+dotnet build Security.sln
+dotnet test tests/Security.Tests.csproj --no-build
