@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 bash stubs/mysql-server.sh
 export DISPLAY="${DISPLAY:-:99}"
 if [ ! -e "/tmp/.X11-unix/X${DISPLAY#:}" ]; then
-    Xvfb "$DISPLAY" -screen 0 1024x768x24 >/dev/null 2>&1 &
+    Xvfb "$DISPLAY" -screen 0 1024x768x24 -noreset >/dev/null 2>&1 &
     for i in $(seq 50); do [ -e "/tmp/.X11-unix/X${DISPLAY#:}" ] && break; sleep 0.2; done
 fi
 export MONO_IOMAP=all

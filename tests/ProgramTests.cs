@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using Xunit;
 
@@ -11,24 +12,78 @@ namespace Security.Tests
     /// Runs the programs of bin/ as a user would, each in its own process under Xvfb, with Mono's
     /// registry and event log kept in folders of the test's own.
     /// </summary>
-    public class ProgramRun
+    public class ProgramRun : IDisposable
     {
         public static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
         public readonly string Registry = ZenraTecDatabaseTests.TempDir();
         public readonly string Events = ZenraTecDatabaseTests.TempDir();
+        public readonly string Devices = Path.Combine(ZenraTecDatabaseTests.TempDir(), "devices.txt");
+        public readonly StringBuilder Output = new StringBuilder();
+        readonly System.Collections.Generic.List<Process> started = new System.Collections.Generic.List<Process>();
+
+        /// <summary>Ends what a failed test left running, so that no window of it stays for the next test.</summary>
+        public void Dispose()
+        {
+            foreach (Process process in started.Where(p => !p.HasExited))
+                process.Kill();
+        }
 
         public Process Start(string program, string arguments, string folder = null)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(folder ?? Bin, program) + "\" " + arguments);
             info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
             info.WorkingDirectory = folder ?? Bin;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
             info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Events;
-            return Process.Start(info);
+            info.EnvironmentVariables["SETUPAPI_DEVICES"] = Devices;
+            Process process = Process.Start(info);
+            started.Add(process);
+            process.OutputDataReceived += (sender, e) => { lock (Output) Output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (sender, e) => { lock (Output) Output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
         }
 
-        /// <summary>Waits for the program to end, pressing Enter in each box it leaves open.</summary>
+        /// <summary>A copy of bin/ as an install leaves it: uninstall.xml with these devices, the product's registry keys, the menu entry.</summary>
+        public string Install(string uninstallPassword, params string[] xmlDevices)
+        {
+            string folder = ZenraTecDatabaseTests.TempDir();
+            foreach (string file in Directory.GetFiles(Bin))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            XDocument xml = XDocument.Load(Path.Combine(folder, "uninstall.xml"));
+            xml.Root.Add(xmlDevices.Select(id => new XElement("deviceid", id)));
+            xml.Save(Path.Combine(folder, "uninstall.xml"));
+            string product = Directory.CreateDirectory(Path.Combine(Registry, "LocalMachine", "software", "usbpratirodh")).FullName;
+            new XElement("values", new XElement("value", new XAttribute("name", "Uninstall"), new XAttribute("type", "string"), uninstallPassword))
+                .Save(Path.Combine(product, "values.xml"));
+            Directory.CreateDirectory(Path.Combine(Registry, "LocalMachine", "software", "solroria", "settings"));
+            CloseBoxesUntilExit(Start("SimpleContextMenu.exe", "-register", folder));
+            return folder;
+        }
+
+        public bool Exists(string key)
+        {
+            return Directory.Exists(Path.Combine(Registry, key));
+        }
+
+        public static string Xdotool(string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("xdotool", arguments);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        /// <summary>Waits for the program to end, closing each box it leaves open with Escape.</summary>
         public static void CloseBoxesUntilExit(Process process, int seconds = 90)
         {
             for (DateTime end = DateTime.Now.AddSeconds(seconds); !process.WaitForExit(2000);)
@@ -38,8 +93,9 @@ namespace Security.Tests
                     process.Kill();
                     throw new TimeoutException("the program did not end");
                 }
-                Process.Start("xdotool", "key Return").WaitForExit();
+                Xdotool("key Escape");
             }
+            process.WaitForExit();
         }
 
         public static bool WaitFor(Func<bool> condition, int seconds = 60)
@@ -56,13 +112,20 @@ namespace Security.Tests
         }
     }
 
-    public class ContextMenuTests
+    public class ContextMenuTests : IDisposable
     {
         readonly ProgramRun run = new ProgramRun();
 
+        public void Dispose()
+        {
+            run.Dispose();
+        }
+
+        internal const string Menu = "ClassesRoot/folder/shell/usbscanner contextmenu";
+
         string MenuKey(string sub = "")
         {
-            return Path.Combine(run.Registry, "ClassesRoot", "folder", "shell", "usbscanner contextmenu", sub);
+            return Path.Combine(run.Registry, Menu, sub);
         }
 
         [Fact]

@@ -15,6 +15,7 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Threading;
 using System.Runtime.InteropServices;
+using Uninstaller_Console;
 
 namespace Uninstaller
 {
