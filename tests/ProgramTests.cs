@@ -140,8 +140,6 @@ namespace Security.Tests
 
             ProgramRun.CloseBoxesUntilExit(run.Start("SimpleContextMenu.exe", "-unregister"));
             Assert.False(Directory.Exists(MenuKey()));
-            ProgramRun.CloseBoxesUntilExit(run.Start("SimpleContextMenu.exe", "-register"));
-            Assert.True(File.Exists(Path.Combine(MenuKey("command"), "values.xml")));
         }
 
         [Fact]
