@@ -6,8 +6,6 @@ cd "$(dirname "$0")"
 bash stubs/mysql-server.sh
 export DISPLAY="${DISPLAY:-:99}"
 if ! xdotool getdisplaygeometry >/dev/null 2>&1; then
-    # A server that ended leaves its lock and socket behind; nothing answers there.
-    rm -f "/tmp/.X${DISPLAY#:}-lock" "/tmp/.X11-unix/X${DISPLAY#:}"
     Xvfb "$DISPLAY" -screen 0 1024x768x24 -noreset >/dev/null 2>&1 &
     for i in $(seq 50); do xdotool getdisplaygeometry >/dev/null 2>&1 && break; sleep 0.2; done
 fi
