@@ -132,7 +132,7 @@ namespace Security.Tests
             }
             Assert.Equal(2, Submit("wrong-password"));
             Assert.Equal("12", Counter(folder));
-            // Application.Exit closes the window; Mono keeps the process for the box shown after it.
+            // Application.Exit closes the window and ends the program.
             Assert.True(ProgramRun.WaitFor(() => Windows() == 0, 10));
             run.Dispose();
             Assert.True(run.Exists(Product));
@@ -160,6 +160,20 @@ namespace Security.Tests
             Assert.False(run.Exists("LocalMachine/software/solroria"));
             Assert.Contains("UnInstallation : BtnNext_Click : UnInstallation Complete", run.EventLog());
             Assert.True(ProgramRun.WaitFor(() => !run.Exists(ContextMenuTests.Menu)));
+        }
+
+        [Fact]
+        public void Uninstaller_WithoutTheVendorKey_StillCompletes()
+        {
+            string folder = run.Install(UninstallHash("right-password"));
+            Directory.Delete(Path.Combine(run.Registry, "LocalMachine", "software", "solroria"), true);
+
+            var process = StartWindow(folder);
+            Submit("right-password");
+            ProgramRun.CloseBoxesUntilExit(process);
+
+            Assert.False(run.Exists(Product));
+            Assert.Contains("UnInstallation : BtnNext_Click : UnInstallation Complete", run.EventLog());
         }
     }
 }

@@ -304,6 +304,7 @@ namespace Security.Tests
 
             string sessionCipher = rsa.EncryptKeyIncludingDeviceID("USB\\SESSION\\1", 1024);
             Assert.Matches("^[0-9A-F]{32}$", rsa.DecryptKeyIncludingDeviceID("USB\\SESSION\\1", sessionCipher, 1024));
+            Assert.Null(rsa.DecryptKeyIncludingDeviceID("USB\\SESSION\\2", sessionCipher, 1024));
 
             rsa.Encrypt("not a key", text, out string bad);
             rsa.Decrypt(priv, "not base64 at all, and long enough to fill one whole block of base64 text that the decryptor reads first; " + new string('!', 100), out string badPlain);
@@ -330,6 +331,21 @@ namespace Security.Tests
 
             rsa.DecryptFile(Path.Combine(dir, "a.txt"), "", "device key", "", out bool plainRefused);
             Assert.False(plainRefused);
+
+            // An older, longer output is replaced; a damaged encrypted file is kept.
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "an older file, longer than the first");
+            rsa.DecryptFile(Path.Combine(dir, "a.txt.USBPDH"), "", "device key", "", out bool again);
+            Assert.True(again);
+            Assert.Equal("first file", File.ReadAllText(Path.Combine(dir, "a.txt")));
+            File.WriteAllText(Path.Combine(dir, "damaged.USBPDH"), "abc");
+            rsa.DecryptFile(Path.Combine(dir, "damaged.USBPDH"), "", "device key", "", out bool damaged);
+            Assert.False(damaged);
+            Assert.True(File.Exists(Path.Combine(dir, "damaged.USBPDH")));
+
+            // A file that fails in a subfolder fails the tree.
+            string tree = ZenraTecDatabaseTests.TempDir();
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(tree, "sub")).FullName, "plain.txt"), "plain");
+            Assert.False(rsa.ProcessDirectory(tree, "device key", "", "", false, false));
         }
 
         [Fact]

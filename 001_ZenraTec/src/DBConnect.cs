@@ -26,7 +26,9 @@ namespace ZenraTec
                 {
                     Console.WriteLine("Connection Successfull");
 
-                    new MySqlCommand("update mysql.user set password=password('temp_pass') where user='root'", connection).ExecuteNonQuery();
+                    MySqlCommand rootCommand = new MySqlCommand("update mysql.user set password=password(@password) where user='root'", connection);
+                    rootCommand.Parameters.AddWithValue("@password", password);
+                    rootCommand.ExecuteNonQuery();
                 
                     new MySqlCommand("FLUSH PRIVILEGES", connection).ExecuteNonQuery();
 
@@ -1172,6 +1174,7 @@ namespace ZenraTec
             catch (Exception exception)
             {
                 Console.WriteLine("Exception Occured in GenerateClientID_SessionKey:" + exception.Message);
+                CloseConnection();
                 IsValidPublicKey = false;
                 ClientID = "";
                 SessionKey = "";

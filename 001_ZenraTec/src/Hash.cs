@@ -47,7 +47,7 @@ namespace ZenraTec
             USBLog.Source = "USBPratirodh";
             try
             {
-                Random random = new Random();
+                Random random = new Random(Guid.NewGuid().GetHashCode());
                 int nextNumber = 0;
 
                 // temporary list with the required RANGE of numbers

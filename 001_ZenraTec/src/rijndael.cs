@@ -118,7 +118,11 @@ namespace ZenraTec
 
                 byte[] plainTextBytes = new byte[cipherTextBytes.Length];
 
-                int decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                int decryptedByteCount = 0, bytesRead;
+                while ((bytesRead = cryptoStream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+                {
+                    decryptedByteCount += bytesRead;
+                }
 
                 memStream.Close();
                 cryptoStream.Close();

@@ -222,7 +222,7 @@ namespace ZenraTec
             catch (Exception ex)
             {
                 USBLog.WriteEntry("rsa : Exception in DecryptKeyIncludingDeviceID : " + ex.Message);
-                return ex.Message;
+                return null;
             }
         }
 
@@ -436,6 +436,7 @@ namespace ZenraTec
             catch (Exception ex)
             {
                 USBLog.WriteEntry("rsa : Exception in ReadServerKeyPair : " + ex.Message);
+                DBConnect.CloseConnection();
                 IsSuccess = false;
             }
         }
@@ -549,7 +550,8 @@ namespace ZenraTec
             string[] subdirectoryEntries = Directory.GetDirectories(targetDirectory);
             foreach (string subdirectory in subdirectoryEntries)
             {
-                ProcessDirectory(subdirectory, DecryptedKey, driveltr, destinationPath, EncryptionOrDecryption, deleteOriginalFile);
+                if (!ProcessDirectory(subdirectory, DecryptedKey, driveltr, destinationPath, EncryptionOrDecryption, deleteOriginalFile))
+                    return false;
             }
             return true;
         }
@@ -658,7 +660,7 @@ namespace ZenraTec
                     // ***   Encryption     ***
                     EncryptFile(path, "", DecryptedKey, driveltr, DeleteOriginalFile, out result);
                     //deleting original file
-                    if (File.Exists(path))
+                    if (result && DeleteOriginalFile && File.Exists(path))
                         File.Delete(path);
                 }
                 else
@@ -729,7 +731,7 @@ namespace ZenraTec
                 byte[] hashValueBytes = Encoding.ASCII.GetBytes(hashValueString);
 
                 System.IO.FileStream fin = new System.IO.FileStream(fileIn, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                System.IO.FileStream fout = new System.IO.FileStream(fileOut, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                System.IO.FileStream fout = new System.IO.FileStream(fileOut, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 
                 PasswordDeriveBytes passwordDerivedBytes = new PasswordDeriveBytes(Password, hashValueBytes, hashName, passwordIterations);
 
@@ -792,7 +794,7 @@ namespace ZenraTec
             byte[] hashValueBytes = Encoding.ASCII.GetBytes(hashValueString);
 
             System.IO.FileStream fin = new System.IO.FileStream(fileIn, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-            System.IO.FileStream fout = new System.IO.FileStream(fileOut, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+            System.IO.FileStream fout = new System.IO.FileStream(fileOut, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 
             PasswordDeriveBytes passwordDerivedBytes = new PasswordDeriveBytes(Password, hashValueBytes, hashName, passwordIterations);
 
@@ -827,7 +829,6 @@ namespace ZenraTec
                 bIsSuccess = false;
                 encStream.Close();
                 fin.Close();
-                File.Delete(fileIn);
                 File.Delete(fileOut);
                 USBLog.WriteEntry("rsa : Exception in DecryptFile : " + ex.Message);
             }

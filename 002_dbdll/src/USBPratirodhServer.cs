@@ -58,9 +58,9 @@ namespace dbdll
             {
                 if (DBConnect.OpenConnection() == true)
                 {
-                    dt.Columns.Add("user_name", typeof(string));
-                    dt.Columns.Add("system_name", typeof(string));
-                    dt.Columns.Add("device_id", typeof(string));
+                    dt.Columns.Add("message", typeof(string));
+                    dt.Columns.Add("client_ip", typeof(string));
+                    dt.Columns.Add("time", typeof(string));
                     dt.Columns.Add("isReadOnly", typeof(string));
                     dt.Columns.Add("isAutoRun", typeof(string));
                     dt.Columns.Add("isSystemUser", typeof(string));
@@ -289,6 +289,7 @@ namespace dbdll
                     else
                     {
                         IsSuccess = false;
+                        DBConnect.CloseConnection();
                     }
                 }
                 else
@@ -694,6 +695,7 @@ namespace dbdll
 
                 string Device_Id2 = "";
 
+                IsSuccess = dt.Rows.Count > 0;
                 foreach (DataRow dr in dt.Rows)
                 {
                     Console.WriteLine("--- Row ---");
@@ -737,8 +739,6 @@ namespace dbdll
                             if (cmd2.ExecuteNonQuery() > 0)
                             {
                                 sDeviceId=Device_Id2;
-                                
-                                IsSuccess = true;
                                 }
                             else
                             {
@@ -982,7 +982,7 @@ namespace dbdll
                 string Time = "";
 
 
-
+                IsSuccess = Dt.Rows.Count > 0;
                 foreach (DataRow dr in Dt.Rows)
                 {
                     SystemName = dr.ItemArray[0].ToString();
@@ -1004,12 +1004,7 @@ namespace dbdll
                         cmd.Parameters.AddWithValue("@destination", Destination);
                         cmd.Parameters.AddWithValue("@action", Action);
                         cmd.Parameters.AddWithValue("@time", Time);
-                        if (cmd.ExecuteNonQuery() > 0)
-                        {
-
-                            IsSuccess = true;
-                        }
-                        else
+                        if (cmd.ExecuteNonQuery() == 0)
                         {
                             IsSuccess = false;
                         }

@@ -30,9 +30,10 @@ namespace StartService{
                     try
                     {
                         Process[] Userlogin_Processes = Process.GetProcessesByName("userlogin");
-                        // Only the first matching process is ended; if none exists, indexing
-                        // throws and the empty catch skips it.
-                        Userlogin_Processes[0].Kill();
+                        foreach (var process in Userlogin_Processes)
+                        {
+                            process.Kill();
+                        }
                     }
                     catch (Exception) { }
 
@@ -57,8 +58,8 @@ namespace StartService{
             }
             catch(Exception)
             {
-                // Every path returns 0, so callers cannot tell failure from success.
-                return 0;
+                // A service that is missing, refused or fails to start returns 1.
+                return 1;
             }
             return 0;
         }

@@ -151,6 +151,7 @@ namespace Uninstaller
                     }
                     catch (Exception ex)
                     {
+                        USBLog.WriteEntry("UnInstallation : BtnNext_Click : " + ex.Message, EventLogEntryType.Error);
                     }
 
                 }
@@ -289,6 +290,7 @@ namespace Uninstaller
             // Destroy the hardware information set list
             Win32USBControl.SetupDiDestroyDeviceInfoList(hDevInfo);
             Console.WriteLine("end of Enforcement  iEnforcementCount : " + iEnforcementCount);
+            iEnforcementCount = 0;
         }
         #region Routine to find individual devices from the list of principle item.
         /*********************************************************************
@@ -357,7 +359,7 @@ namespace Uninstaller
             {
                 RegistryKey root = Registry.LocalMachine;
                 root = root.OpenSubKey("SOFTWARE\\Wow6432Node", true);
-                root.DeleteSubKeyTree("SOLRORIA");
+                root?.DeleteSubKeyTree("SOLRORIA", false);
             }
             System.IO.DirectoryInfo parent = System.IO.Directory.GetParent(Application.StartupPath);
             System.IO.DirectoryInfo di = new DirectoryInfo(parent + "\\Help");
@@ -429,6 +431,7 @@ namespace Uninstaller
                     {
                         set("12", "Uninstall");
                         MessageBox.Show("Uninstallation Operation has been blocked,Please try again later.", "USB Pratirodh Single PC Version Uninstall", MessageBoxButtons.OK, MessageBoxIcon.Information); Application.Exit();
+                        return 1;
                     }
                     y = 5 - y;
                     MessageBox.Show("Still You have " + y + " attempts", "USB Pratirodh Single PC Version Uninstall", MessageBoxButtons.OK, MessageBoxIcon.Information); 

@@ -92,6 +92,7 @@ namespace Uninstaller_Console
             }
             catch (Exception w)
             {
+                Console.WriteLine("exception trying to unregister the context menu " + w.ToString());
             }
             Console.WriteLine("After kill process context menu ");
 
@@ -205,10 +206,8 @@ namespace Uninstaller_Console
                     }
                     else
                     {
-                        // The counter is static and never reset, so the retry budget is shared by
-                        // every device in the run. A device that keeps failing gets at most five
-                        // attempts (1 + 4 recursive retries), and any device after it gets no
-                        // retry.
+                        // The counter is static and set back to 0 when a call ends, so each device
+                        // in the run gets at most five attempts (1 + 4 recursive retries).
                         iEnforcementCount++;
                         if (iEnforcementCount < 5)
                             Enforcement(isAllow, DeviceID);
@@ -226,6 +225,7 @@ namespace Uninstaller_Console
             // destroy the array of devices
             Win32USBControl.SetupDiDestroyDeviceInfoList(hDevInfo);
             Console.WriteLine("end of Enforcement  iEnforcementCount : " + iEnforcementCount);
+            iEnforcementCount = 0;
         }
         private static bool FindDevice(IntPtr hDevInfo, ref Win32USBControl.SP_DEVINFO_DATA spDevInfoData, string DeviceID)
         {

@@ -27,11 +27,11 @@ namespace USBService
         private IContainer components;
 
         // import WtsApi32.dll functions.
-        [DllImport("WtsApi32.dll")]
+        [DllImport("WtsApi32.dll", SetLastError = true)]
         static extern bool WTSRegisterSessionNotification(
             IntPtr hWnd,
             [MarshalAs(UnmanagedType.U4)] int dwFlags);
-        [DllImport("WtsApi32.dll")]
+        [DllImport("WtsApi32.dll", SetLastError = true)]
         static extern bool WTSUnRegisterSessionNotification(
             IntPtr hWnd);
 
@@ -103,7 +103,8 @@ namespace USBService
             if (m.Msg == WM_ENDSESSION)
             {
                 m.Result = new IntPtr(0);
-                Close();
+                if (m.WParam != IntPtr.Zero)
+                    Close();
             }
 
             if (m.Msg == WM_WTSSESSION_CHANGE)
@@ -130,6 +131,7 @@ namespace USBService
                             EventWaitHandle w_event = new EventWaitHandle(false, EventResetMode.AutoReset);
 
                             w_event.WaitOne(10000, false);
+                            w_event.Close();
 
                             // The out parameter replaces sb. Its text is logged on both success
                             // and failure.
@@ -215,6 +217,7 @@ namespace USBService
                         EventWaitHandle w_event = new EventWaitHandle(false, EventResetMode.AutoReset);
 
                         w_event.WaitOne(10000, false);
+                        w_event.Close();
 
                         if (!Win32API.CreateProcessAsUser(path2, path, "winlogon", out sb))
                         {
