@@ -170,7 +170,7 @@ namespace ZenraTec
             }
         }
 
-        public static void DeleteNotification2(out bool IsSuccess1)
+        public static void DeleteNotification2(out bool IsSuccess)
         {
             Initialize("USBPDHDevices");
             try
@@ -180,22 +180,22 @@ namespace ZenraTec
                     new MySqlCommand("DELETE  FROM notification2", connection).ExecuteNonQuery();
                   
                     CloseConnection();
-                    IsSuccess1 = true;
+                    IsSuccess = true;
                 }
                 else
                 {
                     Console.WriteLine("Connection to USBPDH_MYSQL failed");
-                    IsSuccess1 = false;
+                    IsSuccess = false;
                 }
             }
             catch (Exception exception)
             {
                 Console.WriteLine("Exception occured in DeleteNotification2 " + exception.Message);
-                IsSuccess1 = false;
+                IsSuccess = false;
             }
         }
 
-        public static void DeleteEventlogger(out bool IsSuccess1)
+        public static void DeleteEventlogger(out bool IsSuccess)
         {
             Initialize("USBPDHDevices");
             try
@@ -205,18 +205,18 @@ namespace ZenraTec
                     new MySqlCommand("DELETE  FROM eventlogger", connection).ExecuteNonQuery();
 
                     CloseConnection();
-                    IsSuccess1 = true;
+                    IsSuccess = true;
                 }
                 else
                 {
                     Console.WriteLine("Connection to USBPDH_MYSQL failed");
-                    IsSuccess1 = false;
+                    IsSuccess = false;
                 }
             }
             catch (Exception exception)
             {
                 Console.WriteLine("Exception occured in DeleteEventlogger " + exception.Message);
-                IsSuccess1 = false;
+                IsSuccess = false;
             }
         }
 
@@ -492,8 +492,6 @@ namespace ZenraTec
             Initialize("USBPDHDevices");
             try
             {
-                string oldPassword = OldPassword;
-                string newPassword = NewPassword;
                 if (OpenConnection() == true)
                 {
                     string query;
@@ -512,10 +510,10 @@ namespace ZenraTec
                     dataReader.Close();
 
                     command = new MySqlCommand(query,connection);
-                    command.Parameters.AddWithValue("@newPassword", newPassword);
+                    command.Parameters.AddWithValue("@newPassword", NewPassword);
                     command.Parameters.AddWithValue("@userName", UserName);
                     command.Parameters.AddWithValue("@systemName", SystemName);
-                    command.Parameters.AddWithValue("@oldPassword", oldPassword);
+                    command.Parameters.AddWithValue("@oldPassword", OldPassword);
                     if (command.ExecuteNonQuery()>0)
                     {
                         IsSuccess = true;
@@ -632,13 +630,12 @@ namespace ZenraTec
             try
             {
                 string query="";
-                string password = Password;
                 int flag = 0;
                 if (OpenConnection() == true)
                 {
                     MySqlCommand command = new MySqlCommand("select * from users where user_name=@userName and password=@password and system_name='Roaming-Users'", connection);
                     command.Parameters.AddWithValue("@userName", UserName);
-                    command.Parameters.AddWithValue("@password", password);
+                    command.Parameters.AddWithValue("@password", Password);
                     MySqlDataReader dataReader = command.ExecuteReader();
                     if (dataReader.Read())
                     {
@@ -650,7 +647,7 @@ namespace ZenraTec
                         dataReader.Close();
                         command = new MySqlCommand("select * from users where user_name=@userName and password=@password and system_name=@systemName", connection);
                         command.Parameters.AddWithValue("@userName", UserName);
-                        command.Parameters.AddWithValue("@password", password);
+                        command.Parameters.AddWithValue("@password", Password);
                         command.Parameters.AddWithValue("@systemName", SystemName);
                         dataReader = command.ExecuteReader();
                         if (dataReader.Read())
@@ -764,14 +761,14 @@ namespace ZenraTec
         {
             RSACryptoServiceProvider rsaCryptoServiceProvider = new RSACryptoServiceProvider(dwKeySize);
             rsaCryptoServiceProvider.FromXmlString(xmlString);
-            int bash64BlockSize = ((dwKeySize / 8) % 3 != 0) ?
+            int base64BlockSize = ((dwKeySize / 8) % 3 != 0) ?
               (((dwKeySize / 8) / 3) * 4) + 4 : ((dwKeySize / 8) / 3) * 4;
-            int iterations = inputString.Length / bash64BlockSize;
+            int iterations = inputString.Length / base64BlockSize;
             ArrayList arrayList = new ArrayList();
             for (int i = 0; i < iterations; i++)
             {
                 byte[] encryptedBytes = Convert.FromBase64String(
-                     inputString.Substring(bash64BlockSize * i, bash64BlockSize));
+                     inputString.Substring(base64BlockSize * i, base64BlockSize));
                 Array.Reverse(encryptedBytes);
                 arrayList.AddRange(rsaCryptoServiceProvider.Decrypt(
                      encryptedBytes, true));
@@ -929,9 +926,9 @@ namespace ZenraTec
                             MySqlCommand updateCommand = new MySqlCommand("update public_keys set system_name=@systemName where public_key=@publicKey", connection);
                             updateCommand.Parameters.AddWithValue("@systemName", SystemName);
                             updateCommand.Parameters.AddWithValue("@publicKey", ClientPublicKey);
-                            int flag = updateCommand.ExecuteNonQuery();
+                            int updatedRows = updateCommand.ExecuteNonQuery();
                             IsSuccess = true;
-                            Console.WriteLine(flag);
+                            Console.WriteLine(updatedRows);
                         }
                         else
                         {

@@ -72,12 +72,11 @@ namespace ZenraTec
                 cryptoStream.Write(plainTextBytes, 0, plainTextBytes.Length);
                 cryptoStream.FlushFinalBlock();
 
-                byte[] cipherTbytes = memStream.ToArray();
+                byte[] cipherTextBytes = memStream.ToArray();
                 memStream.Close();
                 cryptoStream.Close();
 
-                string encryptedText = Convert.ToBase64String(cipherTbytes);
-                CipherText = encryptedText;
+                CipherText = Convert.ToBase64String(cipherTextBytes);
             }catch(Exception ex)
             {
                 CipherText = "ERROR_STRING";
@@ -126,8 +125,7 @@ namespace ZenraTec
 
                 memStream.Close();
                 cryptoStream.Close();
-                string decrypted = Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount);
-                PlainText = decrypted;
+                PlainText = Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount);
             }catch(Exception ex)
             {
                 PlainText = "ERROR_STRING";

@@ -20,12 +20,10 @@ namespace ZenraTec
 
             try
             {
-                RSACryptoServiceProvider RSACryptoX509 = new RSACryptoServiceProvider(1024);
                 Hash.GenerateRandomNumber(1000, 500000, out int id);
-                String KeyConatinerName = id.ToString();
                 CspParameters p = new CspParameters(1)
                 {
-                    KeyContainerName = KeyConatinerName,
+                    KeyContainerName = id.ToString(),
                     Flags = CspProviderFlags.UseMachineKeyStore,
                     ProviderName = "Microsoft Strong Cryptographic Provider"
                 };
@@ -57,7 +55,6 @@ namespace ZenraTec
 
             try
             {
-                RSACryptoServiceProvider RsaParam = new RSACryptoServiceProvider(1024);
                 int UniqueSecretNumber = 25000;
                 String ID = (UniqueSecretNumber).ToString() + DeviceID;
                 CspParameters p = new CspParameters(1)
@@ -90,10 +87,10 @@ namespace ZenraTec
 
             try
             {
-                StreamReader outFile = new StreamReader(KeyFileName);
-                privKey = outFile.ReadLine();
-                pubKey = outFile.ReadLine();
-                outFile.Close();
+                StreamReader inFile = new StreamReader(KeyFileName);
+                privKey = inFile.ReadLine();
+                pubKey = inFile.ReadLine();
+                inFile.Close();
             }
             catch (Exception ex)
             {
@@ -117,18 +114,18 @@ namespace ZenraTec
                 GenerateKeys(KeyFilePathServer + "\\Server_Key_Pair.USBPDH", out string pri, out string pub);
 
                 string c_privkey, c_pubkey;
-                string[] pubolic_key_of_client = new string[No_of_pairs];
+                string[] public_key_of_client = new string[No_of_pairs];
                 // generate a key pair for each client and keep its public key
                 for (int k = 0; k < No_of_pairs; k++)
                 {
                     GenerateKeys(KeyFilePathClient + "\\License_" + k + ".USBPDH", out c_privkey, out c_pubkey);
-                    pubolic_key_of_client[k] = c_pubkey;
+                    public_key_of_client[k] = c_pubkey;
                 }
                 // insert all public key of each client to the same file
                 StreamWriter outFile = new StreamWriter(KeyFilePathServer + "\\Client_Public_Keys.USBPDH");
                 for (int k = 0; k < No_of_pairs; k++)
                 {
-                    outFile.WriteLine(pubolic_key_of_client[k]);
+                    outFile.WriteLine(public_key_of_client[k]);
                 }
                 outFile.Close();
                 //insert public key of the server to each clients private key file
@@ -153,11 +150,11 @@ namespace ZenraTec
 
             try
             {
-                StreamReader outFile = new StreamReader(KeyFileName);
-                ClientPrivKey = outFile.ReadLine();
-                ClientPubKey = outFile.ReadLine();
-                ServerPubKey = outFile.ReadLine();
-                outFile.Close();
+                StreamReader inFile = new StreamReader(KeyFileName);
+                ClientPrivKey = inFile.ReadLine();
+                ClientPubKey = inFile.ReadLine();
+                ServerPubKey = inFile.ReadLine();
+                inFile.Close();
 
                 //Final decryption of the three keys
                 ClientPrivKey = DecryptString(ClientPrivKey, 1024, "RSA_PRIVATE_KEY_XML_PLACEHOLDER");
@@ -234,24 +231,24 @@ namespace ZenraTec
             try
             {
                 //Count total number of lines
-                StreamReader outFile = new StreamReader(FileName);
+                StreamReader inFile = new StreamReader(FileName);
                 int count = 0;
-                while (outFile.ReadLine() != null)
+                while (inFile.ReadLine() != null)
                 {
                     count++;
                 }
-                outFile.Close();
+                inFile.Close();
                 //read all the keys to a string array
-                StreamReader outFile2 = new StreamReader(FileName);
+                StreamReader inFile2 = new StreamReader(FileName);
                 pub_key = new string[count];
                 count = 0;
                 String line;
-                while ((line = outFile2.ReadLine()) != null)
+                while ((line = inFile2.ReadLine()) != null)
                 {
                     pub_key[count] = line;
                     count++;
                 }
-                outFile2.Close();
+                inFile2.Close();
             }
             catch (Exception ex)
             {
@@ -268,8 +265,8 @@ namespace ZenraTec
             {
                 //generate a public/private key pair (1024 bit rsa keys)
                 int dwKeySize = 1024;
-                RSACryptoServiceProvider TestEncrypt = new RSACryptoServiceProvider(dwKeySize);
-                TestEncrypt.FromXmlString(PublicKey);
+                RSACryptoServiceProvider rsaCryptoServiceProvider = new RSACryptoServiceProvider(dwKeySize);
+                rsaCryptoServiceProvider.FromXmlString(PublicKey);
                 int base64BlockSize = dwKeySize / 8;
                 byte[] data = Encoding.UTF32.GetBytes(plainText);
                 int MaxBlockSize = base64BlockSize - 42; //for OAEP padding 1024/8 = 128 bytes -> max block size is 128 - 42 = 86 bytes
@@ -282,7 +279,7 @@ namespace ZenraTec
                     byte[] tempdata = new byte[dataLength - MaxBlockSize * i > MaxBlockSize ? MaxBlockSize : dataLength - MaxBlockSize * i];
                     Buffer.BlockCopy(data, MaxBlockSize * i, tempdata, 0, tempdata.Length);
                     // encrypt each chunk
-                    byte[] encryptedBytes = TestEncrypt.Encrypt(tempdata, true);
+                    byte[] encryptedBytes = rsaCryptoServiceProvider.Encrypt(tempdata, true);
                     Array.Reverse(encryptedBytes);
                     sb.Append(Convert.ToBase64String(encryptedBytes)); //append base64 of each 128 bytes into a string. Each block of 128 bytes will give a base64 string of 172
                 }
@@ -314,8 +311,8 @@ namespace ZenraTec
                 //Read the public key
                 GenerateKey(DeviceID, out string cpubkey, out string cprivtkey);
 
-                RSACryptoServiceProvider TestEncrypt = new RSACryptoServiceProvider(dwKeySize);
-                TestEncrypt.FromXmlString(cpubkey);
+                RSACryptoServiceProvider rsaCryptoServiceProvider = new RSACryptoServiceProvider(dwKeySize);
+                rsaCryptoServiceProvider.FromXmlString(cpubkey);
 
                 //block size according to key size
                 int base64BlockSize = dwKeySize / 8; //for 1024 key base64blocksize is 1024/8 = 128
@@ -333,7 +330,7 @@ namespace ZenraTec
                     Buffer.BlockCopy(data, MaxBlockSize * i, tempdata, 0, tempdata.Length);
 
                     // encrypt each chunk
-                    byte[] encryptedBytes = TestEncrypt.Encrypt(tempdata, true);
+                    byte[] encryptedBytes = rsaCryptoServiceProvider.Encrypt(tempdata, true);
                     Array.Reverse(encryptedBytes);
                     sb.Append(Convert.ToBase64String(encryptedBytes)); //append base64 of each 128 bytes into a string. Each block of 128 bytes will give a base64 string of 172
                 }
@@ -355,14 +352,14 @@ namespace ZenraTec
 
             try
             {
-                StreamReader outFile = new StreamReader(fileName);
-                string str_tmp = outFile.ReadLine();
-                string PublicKey = outFile.ReadLine();
-                outFile.Close();
+                StreamReader inFile = new StreamReader(fileName);
+                inFile.ReadLine();
+                string PublicKey = inFile.ReadLine();
+                inFile.Close();
                 //generate a public/private key pair (1024 bit rsa keys)
                 int dwKeySize = 1024;
-                RSACryptoServiceProvider TestEncrypt = new RSACryptoServiceProvider(dwKeySize);
-                TestEncrypt.FromXmlString(PublicKey);
+                RSACryptoServiceProvider rsaCryptoServiceProvider = new RSACryptoServiceProvider(dwKeySize);
+                rsaCryptoServiceProvider.FromXmlString(PublicKey);
                 int base64BlockSize = dwKeySize / 8;
                 byte[] data = Encoding.UTF32.GetBytes(plainText);
                 int MaxBlockSize = base64BlockSize - 42; //for OAEP padding 1024/8 = 128 bytes -> max block size is 128 - 42 = 86 bytes
@@ -375,7 +372,7 @@ namespace ZenraTec
                     byte[] tempdata = new byte[dataLength - MaxBlockSize * i > MaxBlockSize ? MaxBlockSize : dataLength - MaxBlockSize * i];
                     Buffer.BlockCopy(data, MaxBlockSize * i, tempdata, 0, tempdata.Length);
                     // encrypt each chunk
-                    byte[] encryptedBytes = TestEncrypt.Encrypt(tempdata, true);
+                    byte[] encryptedBytes = rsaCryptoServiceProvider.Encrypt(tempdata, true);
                     Array.Reverse(encryptedBytes);
                     sb.Append(Convert.ToBase64String(encryptedBytes)); //append base64 of each 128 bytes into a string. Each block of 128 bytes will give a base64 string of 172
                 }
@@ -421,7 +418,7 @@ namespace ZenraTec
                         Console.WriteLine("Invalid Public Key. Select Some other Key");
                         IsSuccess = false;
                         ServerPrivateKey = "";
-                        ServerPrivateKey = "";
+                        ServerPublicKey = "";
                     }
                     DBConnect.CloseConnection();
                 }
@@ -430,7 +427,7 @@ namespace ZenraTec
                     Console.WriteLine("Connection failed");
                     IsSuccess = false;
                     ServerPrivateKey = "";
-                    ServerPrivateKey = "";
+                    ServerPublicKey = "";
                 }
             }
             catch (Exception ex)
@@ -448,8 +445,8 @@ namespace ZenraTec
             {
                 //generate a public/private key pair (1024 bit rsa keys)
                 int dwKeySize = 1024;
-                RSACryptoServiceProvider TestDecrypt = new RSACryptoServiceProvider(dwKeySize);
-                TestDecrypt.FromXmlString(PrivateKey);
+                RSACryptoServiceProvider rsaCryptoServiceProvider = new RSACryptoServiceProvider(dwKeySize);
+                rsaCryptoServiceProvider.FromXmlString(PrivateKey);
                 int base64BlockSize = ((dwKeySize / 8) % 3 != 0) ? (((dwKeySize / 8) / 3) * 4) + 4 : ((dwKeySize / 8) / 3) * 4;
                 //index of last base64 string
                 int iterations = cipherText.Length / base64BlockSize;
@@ -458,7 +455,7 @@ namespace ZenraTec
                 {
                     byte[] encryptedBytes = Convert.FromBase64String(cipherText.Substring(base64BlockSize * i, base64BlockSize));
                     Array.Reverse(encryptedBytes);
-                    arrayList.AddRange(TestDecrypt.Decrypt(encryptedBytes, true));
+                    arrayList.AddRange(rsaCryptoServiceProvider.Decrypt(encryptedBytes, true));
                 }
                 // reverse of UTF32.GetBytes - converting the byte array to utf32 string encoded.
                 plainText = Encoding.UTF32.GetString(arrayList.ToArray(Type.GetType("System.Byte")) as byte[]);
@@ -477,14 +474,14 @@ namespace ZenraTec
 
             try
             {
-                StreamReader outFile = new StreamReader(fileName);
-                string PrivateKey = outFile.ReadLine();
-                outFile.ReadLine();
-                outFile.Close();
+                StreamReader inFile = new StreamReader(fileName);
+                string PrivateKey = inFile.ReadLine();
+                inFile.ReadLine();
+                inFile.Close();
                 //generate a public/private key pair (1024 bit rsa keys)
                 int dwKeySize = 1024;
-                RSACryptoServiceProvider TestDecrypt = new RSACryptoServiceProvider(dwKeySize);
-                TestDecrypt.FromXmlString(PrivateKey);
+                RSACryptoServiceProvider rsaCryptoServiceProvider = new RSACryptoServiceProvider(dwKeySize);
+                rsaCryptoServiceProvider.FromXmlString(PrivateKey);
                 int base64BlockSize = ((dwKeySize / 8) % 3 != 0) ? (((dwKeySize / 8) / 3) * 4) + 4 : ((dwKeySize / 8) / 3) * 4;
                 //index of last base64 string
                 int iterations = cipherText.Length / base64BlockSize;
@@ -493,7 +490,7 @@ namespace ZenraTec
                 {
                     byte[] encryptedBytes = Convert.FromBase64String(cipherText.Substring(base64BlockSize * i, base64BlockSize));
                     Array.Reverse(encryptedBytes);
-                    arrayList.AddRange(TestDecrypt.Decrypt(encryptedBytes, true));
+                    arrayList.AddRange(rsaCryptoServiceProvider.Decrypt(encryptedBytes, true));
                 }
                 // reverse of UTF32.GetBytes - converting the byte array to utf32 string encoded.
                 plainText = Encoding.UTF32.GetString(arrayList.ToArray(Type.GetType("System.Byte")) as byte[]);
@@ -652,7 +649,6 @@ namespace ZenraTec
 
             try
             {
-                FileInfo fif = new FileInfo(path);
                 bool result = false;
                 if (EncryptionOrDecryption == true)
                 {
@@ -689,11 +685,11 @@ namespace ZenraTec
             {
                 string tmp = cName;
                 string eStr = ".USBPDH";//<< lastpart
-                int extdate = cName.LastIndexOf(".USBPDH");
+                int extIndex = cName.LastIndexOf(".USBPDH");
                 if (bIsExt)// during decryption
                 {
-                    if (extdate > 0)
-                        tmp = cName.Substring(0, extdate);
+                    if (extIndex > 0)
+                        tmp = cName.Substring(0, extIndex);
                 }
                 else// during encryption
                 {
