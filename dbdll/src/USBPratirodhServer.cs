@@ -352,13 +352,13 @@ namespace dbdll
 
             try
             {
-                string EnAnd1;
+                string EnAns1;
                 string EnAns2;
                 string EnAns3;
-                Hash.GenerateMD5Hash(ans1,out EnAnd1);
+                Hash.GenerateMD5Hash(ans1,out EnAns1);
                 Hash.GenerateMD5Hash(ans2, out EnAns2);
                 Hash.GenerateMD5Hash(ans3, out EnAns3);
-                string query = "update adminlogin set secret_answer_1= '" + EnAnd1 + "', secret_answer_2='" + EnAns2 + "', secret_answer_3='" + EnAns3 + "'";
+                string query = "update adminlogin set secret_answer_1= '" + EnAns1 + "', secret_answer_2='" + EnAns2 + "', secret_answer_3='" + EnAns3 + "'";
 
                 if (DBConnect.OpenConnection() == true)
                 {
@@ -693,8 +693,6 @@ namespace dbdll
 
                 string description = "";
 
-                string Device_Id2 = "";
-
                 IsSuccess = dt.Rows.Count > 0;
                 foreach (DataRow dr in dt.Rows)
                 {
@@ -703,19 +701,18 @@ namespace dbdll
                     UserName = dr.ItemArray[0].ToString();
                     SystemName = dr.ItemArray[1].ToString();
                     Device_Id = dr.ItemArray[2].ToString();
-                    Device_Id2 = dr.ItemArray[2].ToString();
                     IsReadOnly = dr.ItemArray[3].ToString();
                     IsAutoRun = dr.ItemArray[4].ToString();
                     description= dr.ItemArray[5].ToString();
 
                     string query2, query3;
-                    int rdonly, rdautrn;
+                    int readOnly, autoRun;
 
-                    if (IsReadOnly == "True") rdonly = 1;
-                    else rdonly = 0;
+                    if (IsReadOnly == "True") readOnly = 1;
+                    else readOnly = 0;
 
-                    if (IsAutoRun == "True") rdautrn = 1;
-                    else rdautrn = 0;
+                    if (IsAutoRun == "True") autoRun = 1;
+                    else autoRun = 0;
 
                     query2= "select * from users where user_name=@userName and system_name=@systemName";
                     query3 = "insert into devices (user_name,system_name,device_id,IsReadOnly,IsAutoRun,IsSystemUser,description) values(@userName,@systemName,@deviceId,@readOnly,@autoRun,'0',@description)";
@@ -733,12 +730,12 @@ namespace dbdll
                             cmd2.Parameters.AddWithValue("@userName", UserName);
                             cmd2.Parameters.AddWithValue("@systemName", SystemName);
                             cmd2.Parameters.AddWithValue("@deviceId", Device_Id);
-                            cmd2.Parameters.AddWithValue("@readOnly", rdonly.ToString());
-                            cmd2.Parameters.AddWithValue("@autoRun", rdautrn.ToString());
+                            cmd2.Parameters.AddWithValue("@readOnly", readOnly.ToString());
+                            cmd2.Parameters.AddWithValue("@autoRun", autoRun.ToString());
                             cmd2.Parameters.AddWithValue("@description", description);
                             if (cmd2.ExecuteNonQuery() > 0)
                             {
-                                sDeviceId=Device_Id2;
+                                sDeviceId=Device_Id;
                                 }
                             else
                             {
