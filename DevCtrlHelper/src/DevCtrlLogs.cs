@@ -21,10 +21,8 @@ namespace DevCtrlHelper
         {
             try
             {
-                // Only the last assignment reaches the log line.
-                string currentTime = System.DateTime.Now.ToShortDateString();
                 //yyyy-MM-dd 
-                currentTime = System.DateTime.Now.ToString("yyyy-MM-dd");
+                string currentTime = System.DateTime.Now.ToString("yyyy-MM-dd");
                 currentTime = currentTime + " " + System.DateTime.Now.ToLongTimeString();
                 int pid = Process.GetCurrentProcess().Id;
 

@@ -39,8 +39,8 @@ namespace StartService{
 
                     try
                     {
-                        Process[] Userconsole_Processes1 = Process.GetProcessesByName("UserConsole");
-                        foreach (var process in Userconsole_Processes1)
+                        Process[] Userconsole_Processes = Process.GetProcessesByName("UserConsole");
+                        foreach (var process in Userconsole_Processes)
                         {
                             process.Kill();
                         }

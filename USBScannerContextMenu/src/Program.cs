@@ -28,9 +28,7 @@ namespace USBScannerContextMenu
                 try
                 {
                     GlobalVarString = args[0];
-                    String pathtrim = "removable";
-                    string[] path = new string[pathtrim.Length];
-                    path[0] = pathtrim.ToString();
+                    string[] path = new string[1];
                     path[0] = GlobalVarString;
                     // The shell may pass a trailing quote on a quoted folder path such as a drive
                     // root; it is stripped before a backslash is appended.
@@ -59,11 +57,11 @@ namespace USBScannerContextMenu
                 // No arguments or "-register": install the context menu
                 if (args.Length==0 ||(String.Compare(args[0], "-register", true) == 0))
                 {
-                    string ApplicationPAth = Application.StartupPath;
+                    string ApplicationPath = Application.StartupPath;
 
                     // use "%L" to show selected folder 
                     string contextMenuCommand = string.Format("\"{0}\" \"%L\"", Application.ExecutablePath);
-                    FileShellExtension.Register(FileType, KeyName, MenuText, contextMenuCommand, ApplicationPAth);
+                    FileShellExtension.Register(FileType, KeyName, MenuText, contextMenuCommand, ApplicationPath);
 
                     return true;
                 }
