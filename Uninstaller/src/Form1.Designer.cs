@@ -109,7 +109,7 @@ namespace Uninstaller
             this.BtnClose.Text = "X";
             this.BtnClose.UseVisualStyleBackColor = true;
             this.BtnClose.Visible = false;
-            this.BtnClose.Click += new System.EventHandler(this.button3_Click);
+            this.BtnClose.Click += new System.EventHandler(this.BtnClose_Click);
             // 
             // Form1
             // 

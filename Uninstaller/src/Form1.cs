@@ -56,7 +56,7 @@ namespace Uninstaller
         {   
         }
 
-        private void button3_Click(object sender, EventArgs e)
+        private void BtnClose_Click(object sender, EventArgs e)
         {
             Application.Exit();
         }
@@ -75,7 +75,7 @@ namespace Uninstaller
                     Process[] p = Process.GetProcessesByName("UserConsole");
                     bool flag = false;
 
-                    foreach (Process subsystem in p)
+                    foreach (Process process in p)
                     {
                         MessageBox.Show("Applications are in use,Close the applications and Try Again", "USB Pratirodh Single PC Version Uninstall", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         flag = true;
@@ -84,7 +84,7 @@ namespace Uninstaller
                     if (flag == true) return;
 
                     Process[] p1 = Process.GetProcessesByName("SimpleContextMenu");
-                    foreach (Process subsystem in p1)
+                    foreach (Process process in p1)
                     {
                         MessageBox.Show("Applications is in use,Close the application and Try Again", "USB Pratirodh Single PC Version Uninstall", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         return;
@@ -105,9 +105,9 @@ namespace Uninstaller
                 int iResult = comparePasswordUnIns(TxtBxPassword.Text);
                 if (iResult == 0)
                 {
-                    Program.flag = true;
-                    string dir = Application.StartupPath + "\\uninstall.xml";
-                    XDocument doc = XDocument.Load(dir);
+                    Program.uninstalled = true;
+                    string path = Application.StartupPath + "\\uninstall.xml";
+                    XDocument doc = XDocument.Load(path);
                     IEnumerable<XElement> devids = doc.Descendants("deviceid");
                     foreach (XElement element in devids)
                     {
@@ -120,8 +120,6 @@ namespace Uninstaller
                         try
                         {
                             ProgressBar.Value = 10;
-                            EventWaitHandle ewh = new EventWaitHandle(false, EventResetMode.AutoReset);
-
                             USBLog.WriteEntry("UnInstallation : BtnNext_Click : UnInstallation Complete", EventLogEntryType.Information);
                             Process schttask = new Process();
                             ProcessStartInfo schttaskInfo = new ProcessStartInfo();
@@ -217,7 +215,7 @@ namespace Uninstaller
                 if (isAllow)
                 {
                     propChangeParam.StateChange = DICS_ENABLE;
-                    _isSecondArival = false; //When Allow is clicked, it means device is going to enable, so the previous flag that device is disable dhould be set to false
+                    _isSecondArrival = false; //When Allow is clicked, it means device is going to enable, so the previous flag that device is disable dhould be set to false
                 
                 }
             //For disabling
@@ -252,7 +250,7 @@ namespace Uninstaller
                 Console.WriteLine("isNewDevFind");
                 if (Win32USBControl.SetupDiSetClassInstallParams(hDevInfo, ref spDevInfoData, ref propChangeParam, msize))
                 {
-                    if (Win32USBControl.SetupDiCallClassInstaller(0x12, hDevInfo, ref spDevInfoData))
+                    if (Win32USBControl.SetupDiCallClassInstaller(DIF_PROPERTYCHANGE, hDevInfo, ref spDevInfoData))
                     {  // Here we actully calling our controll/property setting function
                         if (isAllow)
                         {
@@ -296,7 +294,7 @@ namespace Uninstaller
         /*********************************************************************
          *            Functions deals with the local level devices           *
          *********************************************************************/
-        static bool _isSecondArival;
+        static bool _isSecondArrival;
         static bool _isDebug;
 
 
@@ -377,7 +375,7 @@ namespace Uninstaller
         public int comparePasswordUnIns(string pass)
         { 
             string stored ="stored";
-            string enc_pwd=" hashed";
+            string enc_pwd;
             RegistryKey rKey = Registry.LocalMachine;
             try
             {
@@ -421,8 +419,8 @@ namespace Uninstaller
                     MessageBox.Show("Wrong Uninstallation Password.\nUSB Pratirodh could not be uninstalled.", "USB Pratirodh Single PC Version Uninstall", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                     //Uninstall_Count
-                    string timer = get("Uninstall");
-                    Uninstall_Count = Convert.ToInt32(timer);
+                    string uninstallCount = get("Uninstall");
+                    Uninstall_Count = Convert.ToInt32(uninstallCount);
                     Uninstall_Count++;
                     string i = Convert.ToString(Uninstall_Count);
                     set(i, "Uninstall");
@@ -451,20 +449,19 @@ namespace Uninstaller
             try
             {
                 Process[] p = Process.GetProcessesByName("UserConsole");
-                foreach (Process subsystem in p)
+                foreach (Process process in p)
                 {
-                    subsystem.Kill();
+                    process.Kill();
                 }
             }
             catch (Exception e) { }
             try
             {
                 Process[] p1 = Process.GetProcessesByName("USBService");
-                foreach (Process subsystem in p1)
+                foreach (Process process in p1)
                 {
-                    subsystem.Kill();
+                    process.Kill();
                 }
-                ServiceController sc = new ServiceController();
                 ProgressBar.Value = 6;
             }
             catch (Exception e)
@@ -476,12 +473,12 @@ namespace Uninstaller
             string startupPath = Application.StartupPath;
             try
             {
-                AssemblyInstaller I = new AssemblyInstaller(Application.StartupPath + "\\USBService.exe", null);
-                I.UseNewContext = true;
-                I.Uninstall(null);
+                AssemblyInstaller installer = new AssemblyInstaller(Application.StartupPath + "\\USBService.exe", null);
+                installer.UseNewContext = true;
+                installer.Uninstall(null);
 
-                RollbackDevices Rd = new RollbackDevices();
-                Rd.ReadDatabase();
+                RollbackDevices rollbackDevices = new RollbackDevices();
+                rollbackDevices.ReadDatabase();
             }
             catch (Exception e)
             {
@@ -490,9 +487,9 @@ namespace Uninstaller
             try
             {
                 Process[] p = Process.GetProcessesByName("userlogin");
-                foreach (Process subsystem in p)
+                foreach (Process process in p)
                 {
-                    subsystem.Kill();
+                    process.Kill();
                 }
             }
             catch (Exception e)
@@ -577,24 +574,24 @@ namespace Uninstaller
 
         private void TxtBxPassword_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue == 13)
+            if (e.KeyCode == Keys.Enter)
             {
                 BtnNext_Click(this,e);
             }
         }
 
         //Method to set the value of variable in uninstall.xml file
-        public static void set(string s, string timer)
+        public static void set(string value, string name)
         {
-            string dir = Application.StartupPath + "\\uninstall.xml";
-            FileStream fs2 = new FileStream(dir, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            string path = Application.StartupPath + "\\uninstall.xml";
+            FileStream fs2 = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             XmlDocument Doc = new XmlDocument();
             Doc.XmlResolver = null;
             Doc.Load(fs2);
             fs2.Close();
-            XmlNode Node = Doc.SelectSingleNode("/deviceinstance/" + timer + "");
-            Node.InnerText = s;
-            FileStream fs1 = new FileStream(dir, FileMode.Truncate, FileAccess.Write, FileShare.ReadWrite);
+            XmlNode Node = Doc.SelectSingleNode("/deviceinstance/" + name + "");
+            Node.InnerText = value;
+            FileStream fs1 = new FileStream(path, FileMode.Truncate, FileAccess.Write, FileShare.ReadWrite);
             Doc.Save(fs1);
 
             fs1.Close();
@@ -606,13 +603,13 @@ namespace Uninstaller
 
         //This Function is used to get the value of variable stored in uninstall.xml file and return it to calling function
         /* parameter : name -> Variable to get the value*/
-        public static string get(string timer)
+        public static string get(string name)
         {
-            string dir = Application.StartupPath + "\\uninstall.xml";
-            XDocument doc = XDocument.Load(dir);
-            IEnumerable<XElement> devids = doc.Descendants(timer);
+            string path = Application.StartupPath + "\\uninstall.xml";
+            XDocument doc = XDocument.Load(path);
+            IEnumerable<XElement> elements = doc.Descendants(name);
             string value = "hi";
-            foreach (XElement element in devids)
+            foreach (XElement element in elements)
             {
                 value = element.Value;
                 element.Value = "ini";
@@ -631,9 +628,8 @@ namespace Uninstaller
 
         private void Form1_Load(object sender, EventArgs e)
         {
-            string timer = get("Uninstall");
-            int c = -999;
-            c = string.Compare("12", timer);
+            string uninstallCount = get("Uninstall");
+            int c = string.Compare("12", uninstallCount);
             if (c == 0)
             {
                 MessageBox.Show("Uninstallation Operation Has been blocked wait for some time and Try Again", "USB Pratirodh Single PC Version Uninstall", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -657,7 +653,7 @@ namespace Uninstaller
 
     static class Program
     {
-        public static bool flag = false;
+        public static bool uninstalled = false;
         // The main entry point for the application.
         [STAThread]
         static int Main()
@@ -667,7 +663,7 @@ namespace Uninstaller
             Application.Run(new Form1());
 
 
-            if (flag) //succ
+            if (uninstalled)
                 return 1;
             else
                 return 0;
