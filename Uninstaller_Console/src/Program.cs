@@ -19,30 +19,30 @@ namespace Uninstaller_Console
     {
         static int iEnforcementCount = 0;
         static bool _isDebug = false;
-        static bool _isSecondArival = false;
+        static bool _isSecondArrival = false;
         static void Main(string[] args)
         {
             try
             {
                 // Every running UserConsole instance prints the message, and the uninstall stops
                 // before any device or registry change.
-                Process[] aProcessMulWin7u = Process.GetProcessesByName("UserConsole");
-                bool aflag = false;
-                foreach (Process p in aProcessMulWin7u)
+                Process[] aUserConsoleProcesses = Process.GetProcessesByName("UserConsole");
+                bool aIsInUse = false;
+                foreach (Process p in aUserConsoleProcesses)
                 {
                     Console.WriteLine("Applications are in use,Close the applications and Try Again");
-                    aflag = true;
+                    aIsInUse = true;
                 }
-                if (aflag == true)
+                if (aIsInUse == true)
                     return;
-                Process[] aProcessMulWin7 = Process.GetProcessesByName("SimpleContextMenu");
-                foreach (Process p in aProcessMulWin7)
+                Process[] aContextMenuProcesses = Process.GetProcessesByName("SimpleContextMenu");
+                foreach (Process p in aContextMenuProcesses)
                 {
                     Console.WriteLine("Applications is in use,Close the application and Try Again");
                     return;
                 }
             }
-            catch (Exception w)
+            catch (Exception e)
             {
             }
             Console.WriteLine("After get process context menu ");
@@ -73,7 +73,7 @@ namespace Uninstaller_Console
                 aSchTaskProcess.StartInfo = aSchTaskStartInfo;
                 aSchTaskProcess.Start();
             }
-            catch (Exception w)
+            catch (Exception e)
             {
             }
 
@@ -90,9 +90,9 @@ namespace Uninstaller_Console
                 handleContextMenuProcess.StartInfo.UseShellExecute = false;
                 handleContextMenuProcess.Start();
             }
-            catch (Exception w)
+            catch (Exception e)
             {
-                Console.WriteLine("exception trying to unregister the context menu " + w.ToString());
+                Console.WriteLine("exception trying to unregister the context menu " + e.ToString());
             }
             Console.WriteLine("After kill process context menu ");
 
@@ -106,9 +106,9 @@ namespace Uninstaller_Console
                 // only logged.
                 RemoveRegistryKey.DeleteSubKey("USBPratirodh");
             }
-            catch (Exception w)
+            catch (Exception e)
             {
-                Console.WriteLine("exception trying to delete sub key "+w.ToString());
+                Console.WriteLine("exception trying to delete sub key "+e.ToString());
             }
             Console.WriteLine("After del software, usbpratirodh key ");
         }
@@ -150,7 +150,7 @@ namespace Uninstaller_Console
             {
                 propChangeParams.StateChange = Win32USBControl.DICS_ENABLE;
                 // Enabling clears the second-arrival flag.
-                _isSecondArival = false;
+                _isSecondArrival = false;
             }
             else if (isAllow == false)
             {

@@ -56,7 +56,7 @@ namespace Uninstaller_Console
         [DllImport("setupapi.dll", CharSet = CharSet.Auto)]
         public static extern IntPtr SetupDiGetClassDevs(
         IntPtr classGUID,
-        IntPtr enumarator,
+        IntPtr enumerator,
         IntPtr hwndParent,
         DiGetClassFlags flags
         );
