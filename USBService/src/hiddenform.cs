@@ -121,9 +121,9 @@ namespace USBService
 
                             path += "\\";
 
-                            string path2 = Application.StartupPath + "\\UserLogin.exe";
+                            string appPath = Application.StartupPath + "\\UserLogin.exe";
 
-                            StringBuilder sb = new StringBuilder();
+                            StringBuilder sb;
 
                             // Nothing ever sets this event, so the wait always runs the full 10
                             // seconds. It is a fixed delay on the thread that runs this window
@@ -133,9 +133,8 @@ namespace USBService
                             w_event.WaitOne(10000, false);
                             w_event.Close();
 
-                            // The out parameter replaces sb. Its text is logged on both success
-                            // and failure.
-                            if (!Win32API.CreateProcessAsUser(path2, path, "winlogon", out sb))
+                            // The out parameter's text is logged on both success and failure.
+                            if (!Win32API.CreateProcessAsUser(appPath, path, "winlogon", out sb))
                             {
 
                                 USBLog.WriteEntry("CreateProcessAsUser failed : " + sb.ToString());
@@ -165,9 +164,9 @@ namespace USBService
                     {
                         
                             //kill the user login process if running
-                            Process[] pname = Process.GetProcessesByName("userlogin"); // get the process of userlogin
+                            Process[] processes = Process.GetProcessesByName("userlogin"); // get the process of userlogin
 
-                            foreach (var item in pname)
+                            foreach (var item in processes)
                             {
                                 // The loop sits inside the try, so if one Kill throws, the
                                 // remaining matches are not killed.
@@ -193,9 +192,9 @@ namespace USBService
 
                         try
                         {
-                            Process[] pname = Process.GetProcessesByName("userlogin"); // get the process of userlogin
+                            Process[] processes = Process.GetProcessesByName("userlogin"); // get the process of userlogin
 
-                            foreach (var item in pname)
+                            foreach (var item in processes)
                             {
                                 item.Kill();
                             }
@@ -210,16 +209,16 @@ namespace USBService
 
                         path += "\\";
 
-                        string path2 = Application.StartupPath + "\\UserLogin.exe";
+                        string appPath = Application.StartupPath + "\\UserLogin.exe";
 
-                        StringBuilder sb = new StringBuilder();
+                        StringBuilder sb;
 
                         EventWaitHandle w_event = new EventWaitHandle(false, EventResetMode.AutoReset);
 
                         w_event.WaitOne(10000, false);
                         w_event.Close();
 
-                        if (!Win32API.CreateProcessAsUser(path2, path, "winlogon", out sb))
+                        if (!Win32API.CreateProcessAsUser(appPath, path, "winlogon", out sb))
                         {
 
                             USBLog.WriteEntry("CreateProcessAsUser failed : " + sb.ToString());
